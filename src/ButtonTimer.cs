@@ -53,6 +53,7 @@ namespace LeanCoffeeTimer
         		// The limit comes from the saved minutes, so the count is anchored to the clock,
         		// not to how many ticks arrived.
         		systemTimeLimitInMS = SystemClock.ElapsedRealtime() + (startTime * 60 * 1000);
+        		remainingTime = startTime * 60 * 1000;
 				timer = new Timer();
 				timer.Interval = 1000;
 				timer.Elapsed += (s, a) => OnTimedEvent(s, a);
