@@ -91,6 +91,8 @@ namespace LeanCoffeeTimer
     	{
     		mainActivity.RunOnUiThread(() => 
     		{
+    			if(clickCount == 0) // reset while this tick was queued
+    				return;
     			Console.WriteLine(string.Format("{0} - tick", GetButtonText()));
     			// Can go negative when a tick arrives late; FinishTimer then runs on that tick.
     			remainingTime = systemTimeLimitInMS - SystemClock.ElapsedRealtime();
@@ -120,11 +122,10 @@ namespace LeanCoffeeTimer
 	    {
 		    if(preferences.FinishSound)
 		    {
-	    		using(var mediaPlayer = this.mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.success_bell))
-				{
-					this.mediaPlayer.SetVolume(1.0f, 1.0f);
-					this.mediaPlayer.Start();
-				}
+	    		mediaPlayer = MediaPlayer.Create(Application.Context, Resource.Raw.success_bell);
+				mediaPlayer.Completion += (s, a) => ((MediaPlayer) s).Release();
+				mediaPlayer.SetVolume(1.0f, 1.0f);
+				mediaPlayer.Start();
 		    }
 	    }
 

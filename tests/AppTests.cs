@@ -12,7 +12,7 @@ using Xunit;
 
 namespace LeanCoffeeTimer.Tests
 {
-	// Drives the app through the phone's typed commands, against the store stand-in at the app's own URL.
+	// Drives the app by the phone's typed commands, against the store stand-in at the app's URL.
 	public class AppTests
 	{
 		private static readonly string storeUrl = Application.Context.Resources.GetString(Resource.String.remote_store_url);
@@ -22,6 +22,8 @@ namespace LeanCoffeeTimer.Tests
 
 		public AppTests()
 		{
+			// UI actions run on pool threads here, and wait on the store.
+			ThreadPool.SetMinThreads(64, 64);
 			Console.SetOut(output);
 			preferences.SetButtonStartTime(AppPreferences.TOP_BUTTON_START_TIME, 8);
 			preferences.SetButtonStartTime(AppPreferences.MIDDLE_BUTTON_START_TIME, 4);
@@ -62,7 +64,7 @@ namespace LeanCoffeeTimer.Tests
 		[Fact]
 		public void TapCountsDownPausesResumesAndAnotherTapResets()
 		{
-			Do("tap top_button", "tap top_button", "tap top_button", "wait", "tap top_button");
+			Do("tap top_button", "tap top_button", "tap top_button", "wait", "tap top_button", "wait");
 			var paused = Text("top_button");
 			Assert.Matches("^7:5\\d$", paused);
 			Do("wait");
@@ -89,6 +91,7 @@ namespace LeanCoffeeTimer.Tests
 			var end = Do("hold top_button", "tap top_button", "wait", "show");
 			Assert.Contains("vibrate: 0,100\n", end);
 			Assert.Contains("vibrate: 0,200,200,200,200,200,500,500,200,500,200,500,500,200,200,200,200,200,1000\nplay: success_bell", end);
+			Assert.DoesNotContain("cut off:", end);
 			Assert.Contains("top_button: 0 minutes\n", end);
 			preferences.Vibrate = false;
 			preferences.FinishSound = false;

@@ -1,5 +1,4 @@
-// Stands in for the Resource class that the Android build generates from src/Resources,
-// holding just the resources the app uses.
+// Stands in for the Resource class that the Android build generates from src/Resources.
 namespace LeanCoffeeTimer
 {
 	public partial class Resource
@@ -35,11 +34,6 @@ namespace LeanCoffeeTimer
 			public const int main_menu = 0x7F080000;
 		}
 
-		public partial class Mipmap
-		{
-			public const int ic_launcher = 0x7F030000;
-		}
-
 		public partial class Raw
 		{
 			public const int success_bell = 0x7F050000;
@@ -50,9 +44,6 @@ namespace LeanCoffeeTimer
 			public const int app_name = 0x7F060000;
 			public const int minutes = 0x7F060001;
 			public const int settings = 0x7F060002;
-			public const int top_time_hint = 0x7F060003;
-			public const int middle_time_hint = 0x7F060004;
-			public const int bottom_time_hint = 0x7F060005;
 			public const int vibrate = 0x7F060006;
 			public const int finish_sound = 0x7F060007;
 			public const int save = 0x7F060008;

@@ -307,11 +307,31 @@ namespace Android.Media
 	public class MediaPlayer : IDisposable
 	{
 		private string name;
+		private byte[] sound;
+		private bool playing;
 
-		public static MediaPlayer Create(Context context, int resid) => Resources.Find("raw", resid) != null ? new MediaPlayer { name = Resources.NameOf(resid) } : null;
+		public event EventHandler Completion;
+		public static MediaPlayer Create(Context context, int resid) => Resources.Find("raw", resid) is string file ? new MediaPlayer { name = Resources.NameOf(resid), sound = File.ReadAllBytes(file) } : null;
 		public void SetVolume(float leftVolume, float rightVolume) { }
-		public void Start() => Console.WriteLine("play: " + name);
-		public void Dispose() { }
+		public void Release() => Dispose();
+
+		// Plays for the WAV's data length over its byte rate, then completes.
+		public void Start()
+		{
+			Console.WriteLine("play: " + name);
+			playing = true;
+			System.Threading.Tasks.Task.Delay((sound.Length - 44) * 1000 / BitConverter.ToInt32(sound, 28)).ContinueWith(t =>
+			{
+				playing = false;
+				Completion?.Invoke(this, EventArgs.Empty);
+			});
+		}
+
+		public void Dispose()
+		{
+			if(playing)
+				Console.WriteLine("cut off: " + name);
+		}
 	}
 }
 
