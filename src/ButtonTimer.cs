@@ -133,7 +133,7 @@ namespace LeanCoffeeTimer
         {
 	        if(preferences.Vibrate)
 	        {
-		    	using(var vibrator = this.vibrator = (Vibrator) mainActivity.GetSystemService(Context.VibratorService))
+		    	using(vibrator = (Vibrator) mainActivity.GetSystemService(Context.VibratorService))
 		    	{
 					if (vibrator != null)
 					    vibrator.Vibrate(pattern, -1);
