@@ -43,15 +43,15 @@ namespace LeanCoffeeTimer
 			{
 				var sharedPreference = sharedPrefs.GetBoolean(VIBRATE, true);
 				// A stored string that is not "True" or "False" makes bool.Parse throw.
-				var dataPersistorBool = dataPersistor.GetItem(androidId, VIBRATE);
+				var dataPersistorItem = dataPersistor.GetItem(androidId, VIBRATE);
 				
-				if(dataPersistorBool == null)
+				if(dataPersistorItem == null)
 				{
 				  return sharedPreference;		
 				}
 				else
 				{
-				  return bool.Parse(dataPersistorBool.itemValue);
+				  return bool.Parse(dataPersistorItem.itemValue);
 				}
 		    }
 			set
@@ -69,15 +69,15 @@ namespace LeanCoffeeTimer
 			get
 			{
 				var sharedPreference = sharedPrefs.GetBoolean(FINISH_SOUND, true);
-				var dataPersistorBool = dataPersistor.GetItem(androidId, FINISH_SOUND);
+				var dataPersistorItem = dataPersistor.GetItem(androidId, FINISH_SOUND);
 				
-				if(dataPersistorBool == null)
+				if(dataPersistorItem == null)
 				{
 				  return sharedPreference;		
 				}
 				else
 				{
-				  return bool.Parse(dataPersistorBool.itemValue);
+				  return bool.Parse(dataPersistorItem.itemValue);
 				}
 		    }
 			set
@@ -102,16 +102,16 @@ namespace LeanCoffeeTimer
 		public int GetButtonStartTime(string buttonID, int defaultTime)
 		{
 			var sharedPreference = sharedPrefs.GetInt(buttonID, defaultTime);
-			var dataPersistorTime = dataPersistor.GetItem(androidId, buttonID);
+			var dataPersistorItem = dataPersistor.GetItem(androidId, buttonID);
 			
-			if(dataPersistorTime == null)
+			if(dataPersistorItem == null)
 			{
 				return sharedPreference;
 			}
 			else
 			{
 				// A remote value that is not an integer makes int.Parse throw.
-				return int.Parse(dataPersistorTime.itemValue);
+				return int.Parse(dataPersistorItem.itemValue);
 			}
 		}
 	}
